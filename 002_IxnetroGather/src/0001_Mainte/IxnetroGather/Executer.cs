@@ -457,7 +457,7 @@ namespace IxnetroGather
                     lsArchive[stCnt].m_boResult = false;
                     continue;
                 }
-                lsArchive[stCnt].m_srDst = srPath.Replace(":", "");
+                lsArchive[stCnt].m_srDst = srPath.Replace(":", "").TrimStart(Path.DirectorySeparatorChar);
 
                 //対象ファイルをzip元データディレクトリに移動
                 string srDir = Path.Combine(srWork, lsArchive[stCnt].m_srDst);
