@@ -174,8 +174,8 @@ namespace RTedge
         /// <summary>タグ読込（文字列）</summary>
         public int EgTagReadString(string TagName, ref string Value, ushort Size)
         {
-            object work;
-            if (!m_dcTag.TryGetValue(TagName, out work))
+            object work = null;
+            if (EgTagRead(TagName, ref work, false) != (int)api_err.EGAPI_NOERR)
             {
                 return (int)api_err.EGAPI_ERROR;
             }
