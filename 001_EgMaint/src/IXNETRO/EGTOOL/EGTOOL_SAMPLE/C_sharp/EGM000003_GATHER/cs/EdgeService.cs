@@ -437,6 +437,12 @@ namespace EgMGather
         //
         public void SetErrorID(uint _ErrorID)
         {
+            // 管理用タグ作成前（初期化エラー時）はタグがないためセットしない
+            if (ErrorID == null)
+            {
+                return;
+            }
+
             // エラーステータスをセット
             ErrorID.Value = _ErrorID;
 
