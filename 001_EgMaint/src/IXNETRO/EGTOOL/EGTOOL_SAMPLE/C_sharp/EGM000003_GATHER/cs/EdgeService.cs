@@ -223,7 +223,7 @@ namespace EgMGather
 
             try
             {
-                SetInitStatus(1);       // 初期化中
+                SetInitStatus(CDefine.INIT_STS_INIT);       // 初期化中
 
                 // 参照等の取得
                 _Main = Main;
@@ -295,12 +295,12 @@ namespace EgMGather
                 // 
                 if (CheckInitRun())
                 {
-                    SetInitStatus(3);   //　初期化終了
+                    SetInitStatus(CDefine.INIT_STS_INITEND);   //　初期化終了
                     StartService();     // サービス初期運転設定
                 }
 
                 // エッジサービス初期処理終了
-                SetInitStatus(3);       // 初期化終了
+                SetInitStatus(CDefine.INIT_STS_INITEND);       // 初期化終了
 
             }
             catch (Exception ex)
@@ -383,7 +383,7 @@ namespace EgMGather
                         }
                         else
                         {
-                            SetInitStatus(2);   // 自動処理開始
+                            SetInitStatus(CDefine.INIT_STS_INITRUN);   // 自動処理開始
                         }
                         break;
                     case 101:   // 終了通知
@@ -392,7 +392,7 @@ namespace EgMGather
                     case 103:   // 運転停止                        
                         PauseService();
                         break;
-                    case 12602: // SERVICE.<ServiceName>.Event_Call #0
+                    case CDefine.EM_MAINTE_GATHER: // SERVICE.<ServiceName>.Event_Call #0
                         if (CheckInitEnd())
                         {
                             fnGatherOn();
@@ -514,14 +514,14 @@ namespace EgMGather
                     if (!EgMaint.CommonFunc.fnIsValidPath(ref work))
                     {
                         PrintLog("ERR", "収集ファイルリストパスが正しくありません。収集機能は実行されません。");
-                        return 18;
+                        return (int)CDefine.ERR_GATHER_FATAL_TARGETFILE;
                     }
 
                     // フォルダ存在チェック
                     if (!File.Exists(work))
                     {
                         PrintLog("ERR", "収集ファイルリストが存在しません。収集機能は実行されません。");
-                        return 19;
+                        return (int)CDefine.ERR_GATHER_EXIST_TARGETFILE;
                     }
 
                     fnExtractGatherList(work, ref GatherFileList);  // 収集対象一覧をLISTに格納
@@ -529,7 +529,7 @@ namespace EgMGather
                 else
                 {
                     PrintLog("ERR", "収集ファイルリストパスが指定されていません。収集機能は実行されません。");
-                    return 20;
+                    return (int)CDefine.ERR_GATHER_NOTSET_TARGETFILE;
                 }
 
                 return (int)RTedge.api_err.EGAPI_NOERR;
@@ -554,14 +554,14 @@ namespace EgMGather
                     if (!EgMaint.CommonFunc.fnIsValidPath(ref work))
                     {
                         PrintLog("ERR", "出力フォルダパスが正しくありません。収集機能は実行されません。");
-                        return 21;
+                        return (int)CDefine.ERR_GATHER_FATAL_OUTDIR;
                     }
 
                     // フォルダ存在チェック
                     if (!Directory.Exists(work))
                     {
                         PrintLog("ERR", "出力フォルダパス[" + work + "]が存在しません。収集機能は実行されません。");
-                        return 21;
+                        return (int)CDefine.ERR_GATHER_FATAL_OUTDIR;
                     }
                 }
 
@@ -618,7 +618,7 @@ namespace EgMGather
                 if (GatherFileList.Count < 1)
                 {
                     PrintLog("ERR", "Stop OUT Service. Because Gather File is NULL.");
-                    SetErrorID(17u);
+                    SetErrorID(CDefine.ERR_GATHER_NOTTARGETFILE);
                     return;
                 }
 
@@ -1026,13 +1026,13 @@ namespace EgMGather
         //
         public bool CheckInitEnd()
         {
-            return (InitState == 3) ? true : false;
+            return (InitState == CDefine.INIT_STS_INITEND) ? true : false;
         }
 
         // 初期化中で、処理可能状態かチェック
         public bool CheckInitRun()
         {
-            return (InitState == 2) ? true : false;
+            return (InitState == CDefine.INIT_STS_INITRUN) ? true : false;
         }
 
         // ログメッセージ出力

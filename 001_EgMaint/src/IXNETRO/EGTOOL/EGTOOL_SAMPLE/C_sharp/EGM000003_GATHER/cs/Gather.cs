@@ -18,13 +18,13 @@ namespace EgMGather
             {
                 if(EGS.EGAPI.EgGatherExecute(FolderPath, ListPath) != (int)RTedge.api_err.EGAPI_NOERR)
                 {
-                    EGS.SetErrorID(9u);
+                    EGS.SetErrorID(CDefine.ERR_NOT_START_PROCESS);
                     EGS.PrintLog("ERR", "IxnetroGather.exe の起動に失敗しました。 ファイルが存在するか確認してください");
                 }
             }
             catch (Exception ex)
             {
-                EGS.SetErrorID(9u);
+                EGS.SetErrorID(CDefine.ERR_NOT_START_PROCESS);
                 EGS.PrintLog("ERR", "IxnetroGather.exe の起動に失敗しました。 ファイルが存在するか確認してください");
                 EGS.PrintLog("ERR", "FATAL ERROR : {0}", MethodBase.GetCurrentMethod().Name + " : " + ex.Message);
             }
