@@ -425,7 +425,7 @@ namespace IxnetroGather
             srWorkDir = Path.Combine(srTemp, "archive_" + time.ToString("yyyyMMddHHmmss"));
 
 
-            DirectoryInfo di = Directory.CreateDirectory(srWorkDir);
+            Directory.CreateDirectory(srWorkDir);
 
 
             return true;

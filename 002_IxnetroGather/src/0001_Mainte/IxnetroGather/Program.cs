@@ -17,7 +17,7 @@ namespace IxnetroGather
         /// <summary>処理結果</summary>
         #region [処理結果]
         /// <summary>正常終了</summary>
-        public const uint SUCCESS = ((uint)0);
+        public const uint SUCCESS = 0;
 
         /// <summary>エラー（致命的なエラー）</summary>
         public const uint ERR_FATAL_ERROR = 0xFFFFFFFF;
@@ -25,7 +25,7 @@ namespace IxnetroGather
 
         #region [0x00010000-0x0001FFFF：ログ出力]
         /// <summary>0x00010000：例外発生(TRY CATCH文)</summary>
-        public const uint ERR_TRY_CATCH = ((uint)0x00010000);
+        public const uint ERR_TRY_CATCH = 0x00010000;
         #endregion
     }
 }

@@ -30,9 +30,7 @@ namespace EgMaint
         /// <returns></returns>
         public static string GetFileName([CallerFilePath] string path = "")
         {
-            var str = Path.GetFileName(path);
-
-            return str;
+            return Path.GetFileName(path);
         }
 
         /// <summary>

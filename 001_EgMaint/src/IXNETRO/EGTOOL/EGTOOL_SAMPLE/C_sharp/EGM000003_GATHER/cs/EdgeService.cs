@@ -496,8 +496,8 @@ namespace EgMGather
             bSts |= GetTagValueTagCls(ref Cycle, (ulong)0);
             bSts |= GetTagValueTagCls(ref Gather_FolerPath, "");
             bSts |= GetTagValueTagCls(ref Gather_ListPath, "");
-            bSts |= GetTagValueTagCls(ref AutoRun, (bool)false);
-            bSts |= GetTagValueTagCls(ref SkipFirstFlag, (bool)false);
+            bSts |= GetTagValueTagCls(ref AutoRun, false);
+            bSts |= GetTagValueTagCls(ref SkipFirstFlag, false);
 
             return bSts;
         }
@@ -710,19 +710,19 @@ namespace EgMGather
                         break;
                     case RTedge.EGDEFINE.egTagDataType.EG_TAGTYP_INT8:
                         // SBYTE
-                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? (sbyte)Convert.ToSByte(work) : (sbyte)defvalue);
+                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? Convert.ToSByte(work) : (sbyte)defvalue);
                         break;
                     case RTedge.EGDEFINE.egTagDataType.EG_TAGTYP_UINT8:
                         // BYTE
-                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? (byte)Convert.ToByte(work) : (byte)defvalue);
+                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? Convert.ToByte(work) : (byte)defvalue);
                         break;
                     case RTedge.EGDEFINE.egTagDataType.EG_TAGTYP_INT16:
                         // INT16
-                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? (short)Convert.ToInt16(work) : (short)defvalue);
+                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? Convert.ToInt16(work) : (short)defvalue);
                         break;
                     case RTedge.EGDEFINE.egTagDataType.EG_TAGTYP_UINT16:
                         // UINT16
-                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? (UInt16)Convert.ToUInt16(work) : (UInt16)defvalue);
+                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? Convert.ToUInt16(work) : (UInt16)defvalue);
                         break;
                     case RTedge.EGDEFINE.egTagDataType.EG_TAGTYP_INT32:
                         // INT32
@@ -742,11 +742,11 @@ namespace EgMGather
                         break;
                     case RTedge.EGDEFINE.egTagDataType.EG_TAGTYP_SINGLE:
                         // SINGLE
-                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? (float)Convert.ToSingle(work) : (float)defvalue);
+                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? Convert.ToSingle(work) : (float)defvalue);
                         break;
                     case RTedge.EGDEFINE.egTagDataType.EG_TAGTYP_DOUBLE:
                         // DOUBLE
-                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? (double)Convert.ToDouble(work) : (double)defvalue);
+                        target = ((iSts == (int)RTedge.api_err.EGAPI_NOERR) ? Convert.ToDouble(work) : (double)defvalue);
                         break;
                     case RTedge.EGDEFINE.egTagDataType.EG_TAGTYP_STRING:
                         // 文字列
@@ -781,9 +781,7 @@ namespace EgMGather
             {
                 object target = new object();
 
-                RTedge.EGDEFINE.egTagDataType Type = myTag.Type;
-                string TagName = myTag.TagName;
-                bool bSts = GetTagValue(TagName, Type, defvalue, ref target);
+                bool bSts = GetTagValue(myTag.TagName, myTag.Type, defvalue, ref target);
                 if (bSts)
                 {
                     myTag.Value = target;

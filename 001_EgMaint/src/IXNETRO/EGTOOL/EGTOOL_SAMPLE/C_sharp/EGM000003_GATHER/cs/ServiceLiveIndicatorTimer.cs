@@ -31,7 +31,7 @@ namespace EgMGather
                 this.timer.Stop();
 
                 // occurs when m-second has passed.
-                this.ServiceBody.ServiceIndLive.Value = (uint)((uint)this.ServiceBody.ServiceIndLive.Value + 1);
+                this.ServiceBody.ServiceIndLive.Value = (uint)this.ServiceBody.ServiceIndLive.Value + 1;
 
                 // エラー状態がなくなったら、エラーフラグを降ろす
                 if ((uint)this.ServiceBody.ErrorID.Value != 0)
