@@ -82,7 +82,7 @@ namespace IxnetroGather
         /// <summary> 出力ファイルパス名 </summary>
         private string szLogFilePath;
         /// <summary> ロック </summary>
-        private object Look = new object();
+        private object Lock = new object();
         #endregion
 
         // **********************************************
@@ -187,7 +187,7 @@ namespace IxnetroGather
         {
             try
             {
-                lock (Look)
+                lock (Lock)
                 {
                     // 初期化完了フラグの判断
                     if (!(boInitComp))

@@ -547,10 +547,10 @@ namespace EgMGather
             try
             {
                 // フォルダ存在チェック
-                string sFolform = (string)Gather_FolerPath.Value;   // フォルダパス
-                if (sFolform.Length > 0)
+                string sFolderPath = (string)Gather_FolerPath.Value;   // フォルダパス
+                if (sFolderPath.Length > 0)
                 {
-                    string work = sFolform;
+                    string work = sFolderPath;
                     if (!EgMaint.CommonFunc.fnIsValidPath(ref work))
                     {
                         PrintLog("ERR", "出力フォルダパスが正しくありません。収集機能は実行されません。");
